@@ -64,7 +64,7 @@ namespace TopicSpider
 				DataSet myDS=new DataSet();
 				SqlDataAdapter myDA = new SqlDataAdapter();
 				myConn.Open();
-				myDA.SelectCommand= new SqlCommand("Select word,wordWeight from Vocabulary order by Word desc",myConn);
+				myDA.SelectCommand= new SqlCommand("Select word,wordWeight,CategoryID from Vocabulary order by Word desc",myConn);
 				myDA.Fill(myDS,"Vocabulary");
 				// Sorted by Word, descending. This order decides which categories ValidateUrl
 				// lists first.
