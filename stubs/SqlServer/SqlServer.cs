@@ -190,6 +190,7 @@ namespace TopicSpider.Stubs
 		//--执行一批语句：模拟存储过程的创建与调用，其余语句交给SQLite
 		void Run(string sql, Dictionary<string, object> args, BinaryWriter w)
 		{
+			sql = Regex.Replace(sql, @"\bN'", "'");		//N'...'：SQLite的字符串本为Unicode
 			Match create = Regex.Match(sql, @"^\s*CREATE\s+PROC(?:EDURE)?\s+(\w+)(.*?)\bAS\b(.*)$", Options);
 			Match exec = Regex.Match(sql, @"^\s*EXEC(?:UTE)?\s+(\w+)(.*)$", Options);
 			if (create.Success)
@@ -222,12 +223,12 @@ namespace TopicSpider.Stubs
 			if (body == null)
 				throw new Exception("Could not find stored procedure '" + exec.Groups[1].Value + "'.");
 			Dictionary<string, object> bound = new Dictionary<string, object>();
-			MatchCollection values = Regex.Matches(exec.Groups[2].Value.Trim(), @"\s*(N?'(?:[^']|'')*'|[^,]+?)\s*(?:,|$)", Options);
+			MatchCollection values = Regex.Matches(exec.Groups[2].Value.Trim(), @"\s*('(?:[^']|'')*'|[^,]+?)\s*(?:,|$)", Options);
 			for (int i = 0; i < values.Count; i++)
 			{
 				string v = values[i].Groups[1].Value;
 				bound[names[i]] = v.StartsWith("@") ? args[v] : v.EndsWith("'") ?
-					v.Substring(v.IndexOf('\'') + 1, v.Length - v.IndexOf('\'') - 2).Replace("''", "'") : (object)long.Parse(v);
+					v.Substring(1, v.Length - 2).Replace("''", "'") : (object)long.Parse(v);
 			}
 			Execute(body, bound, w);
 		}
