@@ -58,7 +58,8 @@ namespace TopicSpider.Stubs
 		{
 			int type;
 			byte[] m;
-			using (stream)
+			try
+			{
 				while ((m = Read(out type)) != null)
 				{
 					MemoryStream o = new MemoryStream();
@@ -81,6 +82,11 @@ namespace TopicSpider.Stubs
 					}
 					Send(o.ToArray());
 				}
+			}
+			catch (IOException)		//客户端断开
+			{
+			}
+			stream.Dispose();
 			if (db != null)
 				db.Dispose();
 		}
