@@ -10,19 +10,20 @@ namespace TopicSpider.Example
 	class Program
 	{
 		static IniFile ini = new IniFile("TopicSpider.ini");
+		static string server = ini.GetKeyValue("Database", "Server");
+		static string user = ini.GetKeyValue("Database", "User");
+		static string pwd = ini.GetKeyValue("Database", "Password");
 
 		//--连接字符串，格式同GetVoc
 		static string Connection(string dbKey)
 		{
-			return "Server=" + ini.GetKeyValue("Database", "Server") + "; database=" + ini.GetKeyValue("Database", dbKey) +
-				"; uid=" + ini.GetKeyValue("Database", "User") + "; pwd=" + ini.GetKeyValue("Database", "Password");
+			return "Server=" + server + "; database=" + ini.GetKeyValue("Database", dbKey) + "; uid=" + user + "; pwd=" + pwd;
 		}
 
 		static int Main(string[] args)
 		{
 			//--载入特征词库
-			GetVoc voc = new GetVoc(ini.GetKeyValue("Database", "Server"), ini.GetKeyValue("Database", "Vocabulary"),
-				ini.GetKeyValue("Database", "User"), ini.GetKeyValue("Database", "Password"));
+			GetVoc voc = new GetVoc(server, ini.GetKeyValue("Database", "Vocabulary"), user, pwd);
 			if (voc.NoteMessage != null)
 			{
 				Console.WriteLine(voc.NoteMessage);

@@ -272,15 +272,19 @@ namespace TopicSpider.Stubs
 							for (int i = 0; i < r.FieldCount; i++)
 							{
 								object v = r.GetValue(i);
-								byte[] text = isInt[i] || v is DBNull ? null : Encoding.Unicode.GetBytes(Convert.ToString(v));
-								if (isInt[i])
-									w.Write(v is DBNull ? new byte[] {0} : new byte[] {4});
-								else
-									w.Write((ushort)(text == null ? 0xFFFF : text.Length));
-								if (isInt[i] && !(v is DBNull))
+								if (v is DBNull)
+									w.Write(isInt[i] ? new byte[] {0} : new byte[] {0xFF, 0xFF});
+								else if (isInt[i])
+								{
+									w.Write((byte)4);
 									w.Write(Convert.ToInt32(v));
-								else if (text != null)
+								}
+								else
+								{
+									byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(v));
+									w.Write((ushort)text.Length);
 									w.Write(text);
+								}
 							}
 						}
 						Done(w, 0x11, rows);
