@@ -58,9 +58,9 @@ namespace TopicSpider
 		//--含参构造函数GetVoc()。
 		public GetVoc(string Ip,string dbName,string userName,string userPwd)
 		{
+			SqlConnection myConn = new SqlConnection("Server="+Ip+"; database="+dbName+"; uid="+userName+"; pwd="+userPwd);
 			try
 			{
-				SqlConnection myConn = new SqlConnection("Server="+Ip+"; database="+dbName+"; uid="+userName+"; pwd="+userPwd);
 				DataSet myDS=new DataSet();
 				SqlDataAdapter myDA = new SqlDataAdapter();
 				myConn.Open();
@@ -77,6 +77,7 @@ namespace TopicSpider
 			{
 				Debug.Write(e.Message.ToString());
 				this.noteMessage= "在读取特征词库时发生如下错误：" + e.Message.ToString();
+				myConn.Dispose();
 			}
 		}
 		#endregion

@@ -181,17 +181,11 @@ namespace TopicSpider
 					FollowedTextBuilder.Append(currentChar);
 			}
 
-			//--处理末尾的结束标签
-			if(GetTagName()!=null && GetTagName().StartsWith("/") )
+			//--处理末尾的标签
+			if(FollowedTextBuilder.Length>0 || tag.TagName != "")
 			{
+				tag.FollowedText    = FollowedTextBuilder.ToString();
 				Tags.Add(tag);
-				if(FollowedTextBuilder.Length>0)
-				{
-					tag      = new Tag();
-					tag.TagName=String.Empty;
-					tag.FollowedText = FollowedTextBuilder.ToString();
-					Tags.Add(tag);
-				}
 			}
 			//--处理无标签网页内容
 			if(Tags.Count==0 && FollowedTextBuilder.Length>0)		

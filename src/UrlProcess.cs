@@ -116,9 +116,9 @@ namespace TopicSpider
 
 			string suffix=null; //得到链接的后缀。
 			string anchorLinkType =null;//锚文本类型。
-			// Uses the last three characters, lower-cased. Anything not listed, such as ".html"
-			// giving "tml", counts as "htm".
-			suffix=anchorLink.Substring(anchorLink.Length-3,3).ToLower();
+			// Uses the last three characters, lower-cased, without a leading dot (".rm" gives "rm").
+			// Anything not listed, such as ".html" giving "tml", counts as "htm".
+			suffix=anchorLink.Substring(anchorLink.Length-3,3).ToLower().TrimStart('.');
 			if(suffix=="doc"|suffix=="ppt"|suffix=="xls"|suffix=="swf"|suffix=="rar"|suffix=="zip"|suffix=="exe"|suffix=="pdf"|suffix=="gsp"|suffix=="a5w"|
 			suffix=="a6w"|suffix=="a7w"|suffix=="avi"|suffix=="rm"|suffix=="ram"|suffix=="asf"|suffix=="mp3"|suffix=="wmv"|suffix=="wma"|suffix=="jpg"|
 			suffix=="gif"|suffix=="wmf"|suffix=="mid"|suffix=="mpg") 
@@ -318,6 +318,8 @@ namespace TopicSpider
 				// Any failure stops the remaining links, and rows already inserted stay.
 				this.noteMessage=e.Message.ToString();
 				
+				cnResource.Close();
+				cnUrl.Close();
 				return false;
 			}
 		}

@@ -81,5 +81,20 @@ public class DatabaseTests
 		urls.AnchorLinks = "http://a.cn/q.htm";
 		Assert.False(urls.AddTo(Connection("missing/res"), Connection("url3")));
 		Assert.NotNull(urls.NoteMessage);
+
+		//--A failure after both connections are open still returns them to the pool (of one here).
+		DataTable words = new DataTable();
+		words.Columns.Add("Word");
+		words.Columns.Add("WordWeight");
+		words.Rows.Add("爬虫", "5");
+		urls.DVVoc = new DataView(words);
+		urls.AnchorTexts = "爬虫*爬虫";
+		urls.AnchorLinks = "http://a.cn/index.htm*http://a.cn/q.htm";
+		string[] pooled = {Connection("res3") + "; Max Pool Size=1; Connect Timeout=2", Connection("url3") + "; Max Pool Size=1; Connect Timeout=2"};
+		Assert.False(urls.AddTo(pooled[0], pooled[1]));
+		Assert.Contains("CategoryID", urls.NoteMessage);
+		foreach (string cnString in pooled)
+			using (SqlConnection cn = new SqlConnection(cnString))
+				cn.Open();
 	}
 }

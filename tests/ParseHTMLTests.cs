@@ -33,8 +33,8 @@ public class ParseHTMLTests
 	}
 
 	[Theory]
-	[InlineData("<p>文本<a href=\"http://x.cn/a", 1)]
-	[InlineData("<p>文本<a href=x", 1)]
+	[InlineData("<p>文本<a href=\"http://x.cn/a", 2)]
+	[InlineData("<p>文本<a href=x", 2)]
 	[InlineData("<p>文本</p><", 2)]
 	[InlineData("<p>文本<!-- 注释", 1)]
 	public void PageCutOffEndsTheParse(string page, int count)
