@@ -187,14 +187,6 @@ namespace TopicSpider
 				tag.FollowedText    = FollowedTextBuilder.ToString();
 				Tags.Add(tag);
 			}
-			//--处理无标签网页内容
-			if(Tags.Count==0 && FollowedTextBuilder.Length>0)		
-			{
-				tag               = new Tag();
-				tag.TagName       = "";
-				tag.FollowedText  = FollowedTextBuilder.ToString();
-				Tags.Add(tag);
-			}
 			return Tags;
 		}
 	}
