@@ -14,7 +14,7 @@ namespace TopicSpider
 		[DllImport("Kernel32")]
 		private static extern int GetPrivateProfileString(string lpAppName,string lpKeyName, string lpDefault,StringBuilder lpReturnedString, int nSize, string lpFileName);
 		[DllImport("Kernel32")]
-		private static extern bool WritePrivateProfileString(string lpAppName,string lpKeyNaem,string lpString,string lpFileName);
+		private static extern bool WritePrivateProfileString(string lpAppName,string lpKeyName,string lpString,string lpFileName);
 		private string m_IniFileName = null;
 
 		//--构造函数
