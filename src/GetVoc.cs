@@ -75,8 +75,8 @@ namespace TopicSpider
 			}
 			catch(SqlException e)
 			{
-				Debug.Write(e.Message.ToString());
-				this.noteMessage= "在读取特征词库时发生如下错误：" + e.Message.ToString();
+				Debug.Write(e.Message);
+				this.noteMessage= "在读取特征词库时发生如下错误：" + e.Message;
 				myConn.Dispose();
 			}
 		}

@@ -190,8 +190,8 @@ namespace TopicSpider
 					cateKey3 = null;
 					anchorType ="htm";
 
-					anchorText=anchorTextList[i].ToString();
-					anchorLink=anchorLinkList[i].ToString();
+					anchorText=anchorTextList[i];
+					anchorLink=anchorLinkList[i];
 
 					//--判断锚链接是否为一级目录后加的index等-----------begin		
 					Uri uri ;
@@ -202,7 +202,7 @@ namespace TopicSpider
 					{
 						uri = new Uri(anchorLink);
 						y=uri.Segments.Length;//取得该锚链接的子目录级数
-						anchorType = uri.Segments[y-1].ToString().ToLower();
+						anchorType = uri.Segments[y-1].ToLower();
 					}
 					catch
 					{
@@ -227,7 +227,7 @@ namespace TopicSpider
 					}
 					// Anchors with this placeholder text are only checked for index pages and are
 					// never scored.
-					if(anchorTextList[i].ToString() != "其它类型锚文本...")
+					if(anchorTextList[i] != "其它类型锚文本...")
 					{
 						//判断锚链接是否为一级目录后加的index等-------------end
 
@@ -316,7 +316,7 @@ namespace TopicSpider
 			catch(Exception e)
 			{
 				// Any failure stops the remaining links, and rows already inserted stay.
-				this.noteMessage=e.Message.ToString();
+				this.noteMessage=e.Message;
 				
 				cnResource.Close();
 				cnUrl.Close();
