@@ -166,8 +166,7 @@ namespace TopicSpider
 					}
 					//--处理下一个标签
 					tag               = new Tag();
-					string tagName    = GetTagName();
-					tag.TagName       = tagName;			//标签名
+					tag.TagName       = GetTagName();			//标签名
 					// A shallow copy, because List is refilled for the next tag; the copy shares
 					// the same Attribute objects.
 					tag.TagAttributes = (ArrayList)List.Clone();			//属性列表
