@@ -208,15 +208,15 @@ namespace TopicSpider
 					{
 						continue;
 					}					
-					bool index1 = (anchorType == "index.htm") | (anchorType == "index.html") | (anchorType == "index.shtml") |
+					bool isIndexPage = (anchorType == "index.htm") | (anchorType == "index.html") | (anchorType == "index.shtml") |
 								(anchorType == "index.aspx") | (anchorType == "index.php") |(anchorType == "index.asp") |
 								(anchorType == "index.jsp");
 					 //用index进行判断
-					bool index2 = (anchorType == "default.htm") | (anchorType == "default.html") | (anchorType == "default.shtml") |
+					bool isDefaultPage = (anchorType == "default.htm") | (anchorType == "default.html") | (anchorType == "default.shtml") |
 								(anchorType == "default.aspx") | (anchorType == "default.php") |(anchorType == "default.asp") |
 								(anchorType == "default.jsp");
 					//如果是一级目录加index，做为10级Url存到UrlPool数据库中
-					if(index1|index2)
+					if(isIndexPage|isDefaultPage)
 					{
 						cmdUrl.CommandText="exec InsertUrl @Url,10";
 						cmdUrl.Parameters.Clear();
